@@ -21,7 +21,6 @@ public abstract class Play
     protected static float Energy => Get<float>("energy");
     protected static void Place(float x, float y, float z) => Courier.position = new Vector3(x, y, z);
     protected static int Count(string name) => Engine.objects.Count(o => o.name.Contains(name));
-    protected static Vector3 Ahead(Vector3 start) => Courier.position - start;
     /// <summary>Stands the courier where spark i floats and lets one frame pass.</summary>
     protected void Collect(int i) { Courier.position = Get<List<Vector3>>("sparkHomes")[i] - Vector3.up * .9f; Run("1"); }
     /// <summary>Stands the courier beside beacon b's pedestal and presses E.</summary>

@@ -47,7 +47,6 @@ namespace UnityEngine
             }
             return current;
         }
-        public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00})";
     }
 
     public struct Quaternion
