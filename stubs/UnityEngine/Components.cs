@@ -77,9 +77,9 @@ namespace UnityEngine
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear }
-    public enum ParticleSystemSimulationSpace { Local, World }
+    public enum ParticleSystemSimulationSpace { World }
     public enum ParticleSystemShapeType { Box }
-    public enum ParticleSystemRenderMode { Billboard, Stretch }
+    public enum ParticleSystemRenderMode { Stretch }
 
     /// <summary>Keeps its modules' values and whether it plays; no particle is simulated.</summary>
     public class ParticleSystem : Component
