@@ -384,7 +384,7 @@ public class Ember3DGame : MonoBehaviour
             var spark = Form("Lantern spark " + (i + 1), PrimitiveType.Cube, home, Vector3.one * .32f, 6);
             spark.transform.rotation = Quaternion.Euler(45, 45, 45); sparks.Add(spark.transform); sparkHomes.Add(home);
         }
-        for (int b = 0; b < 3; b++)
+        for (int b = 0; b < beaconZ.Length; b++)
         {
             float z = beaconZ[b];
             Box("Beacon pedestal", new Vector3(-2, .7f, z - 2), new Vector3(.5f, 1.4f, .5f), 8, true);
@@ -655,7 +655,7 @@ public class Ember3DGame : MonoBehaviour
     /// </summary>
     int NextBeacon()
     {
-        for (int i = 0; i < 3; i++) { if (!beacons[i]) return i; }
+        for (int i = 0; i < beacons.Length; i++) { if (!beacons[i]) return i; }
         return -1;
     }
 
