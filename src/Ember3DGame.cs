@@ -58,7 +58,7 @@ public class Ember3DGame : MonoBehaviour
     /// offsets the vent's timing in HazardPhase.
     /// </summary>
     readonly List<Transform> hazardBeams = new(); readonly List<Vector3> hazardHomes = new(); readonly bool[] beacons = new bool[3];
-    CharacterController motor; Transform courier, model, leftFoot, rightFoot, scarf, world; Camera followCamera; Light emberLight; Renderer shieldShell;
+    CharacterController motor; Transform courier, model, leftLeg, rightLeg, scarf, world; Camera followCamera; Light emberLight; Renderer shieldShell;
     Vector3 planarVelocity, cameraVelocity;
     /// <summary>
     /// Most of these are countdown timers in seconds that are clamped at zero each tick. energy and
@@ -478,12 +478,12 @@ public class Ember3DGame : MonoBehaviour
             Form("Leather glove", PrimitiveType.Sphere, new Vector3(side * .32f, .73f, .015f), new Vector3(.13f, .17f, .14f), 2, false, model);
             Box("Leather shoulder strap", new Vector3(side * .15f, 1.03f, .158f), new Vector3(.045f, .48f, .025f), 2, false, model);
         }
-        leftFoot = Form("Left trouser leg", PrimitiveType.Capsule, new Vector3(-.13f, .36f, 0), new Vector3(.19f, .31f, .21f), 9, false, model).transform;
-        rightFoot = Form("Right trouser leg", PrimitiveType.Capsule, new Vector3(.13f, .36f, 0), new Vector3(.19f, .31f, .21f), 9, false, model).transform;
+        leftLeg = Form("Left trouser leg", PrimitiveType.Capsule, new Vector3(-.13f, .36f, 0), new Vector3(.19f, .31f, .21f), 9, false, model).transform;
+        rightLeg = Form("Right trouser leg", PrimitiveType.Capsule, new Vector3(.13f, .36f, 0), new Vector3(.19f, .31f, .21f), 9, false, model).transform;
         // Boots are parented to the leg capsules, so they swing with the stride rotation applied
         // in AnimateWorld.
-        Form("Left leather boot", PrimitiveType.Capsule, new Vector3(0, -.72f, .14f), new Vector3(1.05f, .35f, 1.5f), 2, false, leftFoot);
-        Form("Right leather boot", PrimitiveType.Capsule, new Vector3(0, -.72f, .14f), new Vector3(1.05f, .35f, 1.5f), 2, false, rightFoot);
+        Form("Left leather boot", PrimitiveType.Capsule, new Vector3(0, -.72f, .14f), new Vector3(1.05f, .35f, 1.5f), 2, false, leftLeg);
+        Form("Right leather boot", PrimitiveType.Capsule, new Vector3(0, -.72f, .14f), new Vector3(1.05f, .35f, 1.5f), 2, false, rightLeg);
         scarf = Form("Wool neck wrap", PrimitiveType.Capsule, new Vector3(0, 1.31f, 0), new Vector3(.37f, .08f, .30f), 10, false, model).transform;
         Form("Worn leather pack", PrimitiveType.Capsule, new Vector3(0, 1.06f, -.24f), new Vector3(.37f, .27f, .24f), 2, false, model);
         Box("Satchel flap", new Vector3(0, 1.20f, -.37f), new Vector3(.34f, .17f, .035f), 2, false, model);
@@ -531,12 +531,12 @@ public class Ember3DGame : MonoBehaviour
             // the base stays on the ground.
             if (active || warning) { hazardBeams[i].localScale = new Vector3(active ? .3f : .15f, active ? 1.6f : .35f, active ? .3f : .15f); hazardBeams[i].position = hazardHomes[i] + Vector3.up * (active ? 1.6f : .35f); hazardBeams[i].GetComponent<Renderer>().sharedMaterial = palette[active ? 7 : 6]; }
         }
-        if (leftFoot != null)
+        if (leftLeg != null)
         {
             // Stride angle = sin(motionTime × 3) × min(speed, 1) × 24. It reaches 24° at walking
             // speed and is 0 when standing, so the legs rest straight.
             float stride = Mathf.Sin(motionTime * 3) * Mathf.Clamp01(planarVelocity.magnitude) * 24;
-            leftFoot.localRotation = Quaternion.Euler(stride, 0, 0); rightFoot.localRotation = Quaternion.Euler(-stride, 0, 0);
+            leftLeg.localRotation = Quaternion.Euler(stride, 0, 0); rightLeg.localRotation = Quaternion.Euler(-stride, 0, 0);
             // Ember light intensity tracks energy linearly, from 0.4 at empty to 2.4 at full.
             scarf.localRotation = Quaternion.Euler(-8 + Mathf.Sin(t * 6) * 8, 0, 0); emberLight.intensity = .4f + energy * 2;
             shieldShell.enabled = shielding && !paused && !won;

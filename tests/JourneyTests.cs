@@ -221,7 +221,7 @@ public class JourneyTests : Play
         Assert.NotEqual(fly.y, Get<List<Transform>>("motes")[0].position.y);
         Assert.True(beams[3].gameObject.activeSelf && beams[3].localScale.y == 1.6f && !beams[0].gameObject.activeSelf);
         Run("1 enter", "30 w");
-        Assert.True((Get<Transform>("leftFoot").localRotation * Vector3.up).y < .99f);
+        Assert.True((Get<Transform>("leftLeg").localRotation * Vector3.up).y < .99f);
         Assert.Equal(Courier.position + new Vector3(6, 3, 0), Get<ParticleSystem>("windParticles").transform.position);
         Assert.Equal(2.4f, Get<Light>("emberLight").intensity, 3);
         Assert.False(Get<Renderer>("shieldShell").enabled);
