@@ -22,10 +22,9 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        readonly List<Vector3> vertices = new(); readonly List<int> triangles = new();
-        public void SetVertices(List<Vector3> inVertices) { vertices.Clear(); vertices.AddRange(inVertices); }
-        public void SetTriangles(List<int> inTriangles, int submesh) { triangles.Clear(); triangles.AddRange(inTriangles); }
-        /// <summary>Normals and bounds only serve rendering, which the stand-in does not do.</summary>
+        /// <summary>Vertices, triangles, normals and bounds only serve rendering, which the stand-in does not do.</summary>
+        public void SetVertices(List<Vector3> inVertices) { }
+        public void SetTriangles(List<int> inTriangles, int submesh) { }
         public void RecalculateNormals() { }
         public void RecalculateBounds() { }
     }
