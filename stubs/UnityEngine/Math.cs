@@ -102,17 +102,13 @@ namespace UnityEngine
         public static float Clamp01(float value) => Clamp(value, 0, 1);
         public static int RoundToInt(float f) => (int)MathF.Round(f);
         public static int FloorToInt(float f) => (int)MathF.Floor(f);
-        /// <summary>A critically damped spring toward target that takes about smoothTime to arrive and never overshoots it.</summary>
+        /// <summary>A critically damped spring toward target with rate 2 / smoothTime, solved exactly over deltaTime;
+        /// the velocity it leaves is held within maxSpeed.</summary>
         internal static float SmoothDamp(float current, float target, ref float velocity, float smoothTime, float maxSpeed, float deltaTime)
         {
-            smoothTime = Max(.0001f, smoothTime);
-            float omega = 2 / smoothTime, k = omega * deltaTime, decay = 1 / (1 + k + .48f * k * k + .235f * k * k * k);
-            float maxChange = maxSpeed * smoothTime, change = Clamp(current - target, -maxChange, maxChange), goal = current - change;
-            float temp = (velocity + omega * change) * deltaTime;
-            velocity = (velocity - omega * temp) * decay;
-            float output = goal + (change + temp) * decay;
-            if (target - current > 0 == output > target) { output = target; velocity = 0; }
-            return output;
+            float rate = 2 / Max(.0001f, smoothTime), offset = current - target, drive = velocity + rate * offset, decay = Exp(-rate * deltaTime);
+            velocity = Clamp((velocity - rate * drive * deltaTime) * decay, -maxSpeed, maxSpeed);
+            return target + (offset + drive * deltaTime) * decay;
         }
         public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
